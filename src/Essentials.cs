@@ -284,10 +284,9 @@ public static class Essentials
         if (s == 0) return new Color(v, v, v, a);
 
         // the color wheel consists of 6 sectors.
-        float fsector = h / 60;            // sector 0 to 5
-        // A hue of exactly 360 gives sector 6, which falls to the default case and is handled like
-        // sector 5.
-        var isector = (int)fsector;  // integer part of h (0,1,2,3,4,5 or 6)
+        // A hue of exactly 360 wraps to sector 0, the same red as hue 0.
+        float fsector = h % 360 / 60;            // sector 0 to 5
+        var isector = (int)fsector;  // integer part of h (0,1,2,3,4 or 5)
         float f = fsector - isector;        // fractional part of h (0 to 1)
 
         float p = v * (1 - s);
