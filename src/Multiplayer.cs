@@ -144,7 +144,7 @@ public class Multiplayer : MonoBehaviour
                                 Debug.Log("Successfully connected!");
                                 // After the type byte a 4-byte count follows; entries begin at
                                 // index 5.
-                                int nClientNames = BitConverter.ToInt32(GetRange(ref buffer, 1, 1 + 4));
+                                int nClientNames = BitConverter.ToInt32(GetRange(ref buffer, 1, 4));
                                 Debug.Log("Received " + nClientNames + " connected " + (nClientNames == 1 ? "username." : "usernames."));
                                 int offset = 0;
                                 for(int i = 0; i < nClientNames; i++)
