@@ -27,6 +27,7 @@ public class Multiplayer : MonoBehaviour
     public static int UpdateRate = 10;
 
     private readonly ConcurrentQueue<byte[]> receivedMessages = new ConcurrentQueue<byte[]>();
+    private byte[] pending = new byte[0];
     public float lastUpdate;
     private void Awake()
     {
@@ -97,18 +98,28 @@ public class Multiplayer : MonoBehaviour
     }
     private void Update()
     {
-        while (receivedMessages.TryDequeue(out var data))
+        while (receivedMessages.TryDequeue(out var chunk))
         {
+            // A packet cut off at the end of one read is completed by the next.
+            var data = pending.Concat(chunk).ToArray();
+            pending = new byte[0];
+            int start = 0;
             var enumerator = data.GetEnumerator();
             while (enumerator.MoveNext())
             {
+                if (data.Length - start < 4 || BitConverter.ToInt32(data, start) > data.Length - start - 4)
+                {
+                    pending = data.Skip(start).ToArray();
+                    break;
+                }
                 // Incoming packets start with a 4-byte length prefix in the machine's byte order.
                 var len = BitConverter.ToInt32(GetRangeFromEnumeratorInclusive(ref enumerator, 4));
-                // A negative length or one longer than the whole chunk ends parsing of that chunk.
-                if (len < 0 || len > data.Length)
+                // A negative length ends parsing of that chunk.
+                if (len < 0)
                 {
                     break;
                 }
+                start += 4 + len;
                 try
                 {
                     var buffer = GetRangeFromEnumerator(ref enumerator, len);
@@ -308,10 +319,10 @@ public class Multiplayer : MonoBehaviour
     }
     private void OnApplicationQuit()
     {
-        if (_connected)
+        if (client != null)
         {
             _connected = false;
-            stream.Close();
+            stream?.Close();
             client.Close();
         }
     }

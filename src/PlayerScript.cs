@@ -156,7 +156,7 @@ public class PlayerScript : MonoBehaviour
 
     private bool isGrounded(Vector2 pos)
     {
-        Vector2 dir = new Vector2(0, 0.1f);
+        Vector2 dir = new Vector2(0, -0.1f);
         //find floor - pls no edge cases
         foreach (Vector2 ray in raycastLocations)
         {

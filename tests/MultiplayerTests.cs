@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
@@ -94,6 +95,21 @@ public class MultiplayerTests : SceneTest
         using var second = new Peer("second");
         Until(() => Multiplayer.clientNames.ContainsValue("second"));
         Assert.StartsWith("Connected: True", Debug);
+    }
+
+    [Fact]
+    public void A_packet_split_across_two_reads_is_put_back_together()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 6062);
+        listener.Start();
+        Accept();
+        using TcpClient game = listener.AcceptTcpClient();
+        listener.Stop();
+        byte[] list = new byte[] { 13, 0, 0, 0, 0xCF, 1, 0, 0, 0, 1, (byte)'7', 5 }.Concat(Encoding.UTF8.GetBytes("split")).ToArray();
+        game.GetStream().Write(list, 0, 6);
+        Frames(10);
+        game.GetStream().Write(list, 6, list.Length - 6);
+        Until(() => Multiplayer.clientNames.ContainsValue("split"));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -22,6 +23,16 @@ public class PlayerTests : SceneTest
         Vector3 camera = Camera.main.transform.position;
         Assert.InRange(camera.x, 2.5f, 3.01f);
         Assert.Equal(0.5f + Player.CamVertOffset, camera.y, 1);
+    }
+
+    [Fact]
+    public void Standing_on_a_floor_at_another_height_stays_grounded()
+    {
+        Frames(1);
+        Engine.FindAll<BoxCollider2D>().First(box => box != Player.GetComponent<BoxCollider2D>()).transform.position = new Vector3(0, -0.4f);
+        Frames(120);
+        Assert.False(Player.Airborne);
+        Assert.Equal(1, Count("Sound: Player/Land"));
     }
 
     [Fact]
