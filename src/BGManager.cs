@@ -18,11 +18,6 @@ public class BGManager : MonoBehaviour
 
     public float lastAspect;
 
-    public static float InQuint(float t) => t * t * t * t * t;
-    public static float OutQuint(float t) => 1 - InQuint(1 - t);
-    private static float InExpo(float t) => (float)Mathf.Pow(2, 10 * (t - 1));
-    private static float OutExpo(float t) => 1 - InExpo(1 - t);
-
     private void Update()
     {
         float aspect = (float)Camera.main.pixelWidth / Camera.main.pixelHeight;
