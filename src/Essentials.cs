@@ -125,7 +125,7 @@ public static class Essentials
         /// </summary>
         public static float InExpo(float t)
         {
-            return (float)Mathf.Pow(2, 10 * (t - 1));
+            return Mathf.Pow(2, 10 * (t - 1));
         }
 
         public static float OutExpo(float t)
@@ -183,7 +183,7 @@ public static class Essentials
             float p = 0.3f;
             // Period p = 0.3 with an amplitude that decays as 2^(-10t), so the oscillation settles
             // toward 1.
-            return (float)Mathf.Pow(2, -10 * t) * Mathf.Sin((t - p / 4) * (2 * Mathf.PI) / p) + 1;
+            return Mathf.Pow(2, -10 * t) * Mathf.Sin((t - p / 4) * (2 * Mathf.PI) / p) + 1;
         }
 
         public static float InOutElastic(float t)
